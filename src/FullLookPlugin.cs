@@ -29,11 +29,11 @@ namespace RepoFullLook
             if(!PitchPatch.ValidLimits(up,down)){ Logger.LogError("FullLook: invalid/non-finite limits; patch was not installed."); return; }
             PitchPatch.Up=up; PitchPatch.Down=down;
             try{
-                var types=AccessTools.TypeByName("CameraAim");
-                var method=types==null?null:AccessTools.DeclaredMethod(types,"Update",Type.EmptyTypes);
+                var type=AccessTools.TypeByName("CameraAim");
+                var method=type==null?null:AccessTools.DeclaredMethod(type,"Update",Type.EmptyTypes);
                 // Requires an instance void Update in Assembly-CSharp, so a same-named type
                 // elsewhere is not patched.
-                if(method==null || method.IsStatic || method.ReturnType!=typeof(void) || types.Assembly.GetName().Name!="Assembly-CSharp"){
+                if(method==null || method.IsStatic || method.ReturnType!=typeof(void) || type.Assembly.GetName().Name!="Assembly-CSharp"){
                     Logger.LogError("FullLook: compatible CameraAim.Update was not found; no patch installed."); return;}
                 harmony=new Harmony(Id);
                 harmony.Patch(method,transpiler:new HarmonyMethod(typeof(PitchPatch),nameof(PitchPatch.Transpiler)));
